@@ -3,8 +3,8 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Microsoft.WindowsCE.Forms;
-using Microsoft.WindowsMobile.DirectX;
-using Microsoft.WindowsMobile.DirectX.Direct3D;
+using Microsoft.DirectX;
+using Microsoft.DirectX.Direct3D;
 
 namespace renritro
 {

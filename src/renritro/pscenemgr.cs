@@ -79,10 +79,10 @@ namespace renritro
         }
        
        
-        public void start()
+        public void start(double time)
         {
-            // Seconds from the tick count; the time passed to run must use the same clock.
-            starttime = Environment.TickCount/1000f;
+            // Seconds on the caller's clock (the music's); the time passed to run must use the same clock.
+            starttime = time;
             active = 1;
         }
         /// <summary>
