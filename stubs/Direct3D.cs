@@ -127,7 +127,9 @@ namespace Microsoft.DirectX.Direct3D
             window = renderWindow;
             if (!p.Windowed)
             {
-                renderWindow.FindForm().FormBorderStyle = FormBorderStyle.None;
+                Form form = renderWindow.FindForm();
+                form.FormBorderStyle = FormBorderStyle.None;
+                form.StartPosition = FormStartPosition.Manual;
                 renderWindow.Bounds = Screen.PrimaryScreen.Bounds;
             }
             // Format.Unknown takes the display's format.
