@@ -202,14 +202,15 @@ namespace Microsoft.DirectX.Direct3D
             for (int y = 0; y < rect.Height; y++)
             {
                 Marshal.Copy(data.Scan0 + y * data.Stride, row, 0, rect.Width);
-                for (int x = 0; x < rect.Width && size == 2; x++)
-                {
-                    int c = row[x], rgb565 = (c >> 8 & 0xF800) | (c >> 5 & 0x7E0) | (c >> 3 & 0x1F);
-                    pixels[y * pitch + 2 * x] = (byte)rgb565;
-                    pixels[y * pitch + 2 * x + 1] = (byte)(rgb565 >> 8);
-                }
                 if (size == 4)
                     Buffer.BlockCopy(row, 0, pixels, y * pitch, pitch);
+                else
+                    for (int x = 0; x < rect.Width; x++)
+                    {
+                        int c = row[x], rgb565 = (c >> 8 & 0xF800) | (c >> 5 & 0x7E0) | (c >> 3 & 0x1F);
+                        pixels[y * pitch + 2 * x] = (byte)rgb565;
+                        pixels[y * pitch + 2 * x + 1] = (byte)(rgb565 >> 8);
+                    }
             }
             Bits.UnlockBits(data);
             return new GraphicsStream(pixels, 0, pixels.Length);
