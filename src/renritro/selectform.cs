@@ -14,7 +14,6 @@ public class selectform : Form
 	
 	public selectform()
 	{
-		Text = ".:roller,die:.";
 		landscape = new CheckBox();
 		landscape.Text = "Landscape";
 		landscape.Bounds = new Rectangle(10, 10, 150, 24);
