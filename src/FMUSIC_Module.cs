@@ -55,7 +55,7 @@ public class FMUSIC_Module : IDisposable
 		else
 			array = gch.AddrOfPinnedObject();
 
-		_ptr = FMUSIC_LoadSong(array);
+		_ptr = FMUSIC_LoadSongEx(array, offset, length, mode, IntPtr.Zero, 0);
 
 		FSOUND_GetError();
 
@@ -83,6 +83,7 @@ public class FMUSIC_Module : IDisposable
 		// Loads from the in-memory copy of the embedded song, starting at offset 0 and spanning
 		// the whole resource.
 		_ptr = FMUSIC_LoadSongEx(array, 0, (int)stream.Length, mode, IntPtr.Zero, 0);
+		stream.Close();
 		
 		if (gch.IsAllocated)
 			gch.Free();

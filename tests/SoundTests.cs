@@ -29,6 +29,11 @@ public class SoundTests
 			Assert.InRange(channel, 0, 7);
 			Assert.True(fmod.Stream_Stop(stream));
 			Assert.Equal(channel, fmod.Stream_Play(-1, stream));
+
+			File.WriteAllText(song, "RIFFExtended Module: blank");
+			FMUSIC_Module part = new FMUSIC_Module();
+			part.Open(song, 0, 4, 0);
+			Assert.NotEqual(IntPtr.Zero, part.Ptr);
 		}
 		finally
 		{
