@@ -232,6 +232,7 @@ namespace Microsoft.DirectX.Direct3D
         internal Texture(Bitmap image) { level0 = new Surface(image, Format.X8R8G8B8); }
 
         public Surface GetSurfaceLevel(int level) { return new Surface(level0.Bits, level0.Format); }
+        public void Dispose() { level0.Dispose(); }
     }
 
     public static class TextureLoader
@@ -255,6 +256,7 @@ namespace Microsoft.DirectX.Direct3D
         }
 
         public void EndScene(Filter mipFilter) { device.Target = device.BackBuffer; }
+        public void Dispose() { }
     }
 
     public class VertexBuffer
@@ -273,6 +275,7 @@ namespace Microsoft.DirectX.Direct3D
         }
 
         public void Unlock() { }
+        public void Dispose() { }
     }
 
     public static class CustomVertex
@@ -320,5 +323,6 @@ namespace Microsoft.DirectX.Direct3D
         }
 
         public void DrawSubset(int attributeID) { }
+        public void Dispose() { }
     }
 }

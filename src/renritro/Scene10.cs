@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms; 
 using Microsoft.DirectX; 
 using Microsoft.DirectX.Direct3D;
+using System.IO;
 using System.Reflection;
 using System.Security.Cryptography;
 
@@ -30,7 +31,8 @@ namespace renritro
 			logo = new VertexBuffer(typeof(CustomVertex.PositionTextured), 4, device,
 				Usage.WriteOnly,CustomVertex.PositionTextured.Format , vertexBufferPool);
 			
-			tex = TextureLoader.FromStream( device,Assembly.GetExecutingAssembly().GetManifestResourceStream("renritro.Content.scene10.aeffchen_end.jpg"));
+			using(Stream stream=Assembly.GetExecutingAssembly().GetManifestResourceStream("renritro.Content.scene10.aeffchen_end.jpg"))
+			tex = TextureLoader.FromStream( device,stream);
 		}
 
 		public override void InitScene(int param)

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms; 
 using Microsoft.DirectX; 
 using Microsoft.DirectX.Direct3D;
+using System.IO;
 using System.Reflection;
 using System.Security.Cryptography;
 
@@ -33,8 +34,10 @@ namespace renritro
 		{
 			ExtendedMaterial[] mtrl=null;
 		
+			if(mesh!=null) mesh.Dispose();
 			// Load the mesh
-			mesh = Mesh.FromStream( Assembly.GetExecutingAssembly().GetManifestResourceStream("renritro.Content.scene11.sc11.x"), MeshFlags.Managed, device, out mtrl);
+			using(Stream stream=Assembly.GetExecutingAssembly().GetManifestResourceStream("renritro.Content.scene11.sc11.x"))
+			mesh = Mesh.FromStream( stream, MeshFlags.Managed, device, out mtrl);
 
 			// Materials and textures are built only on the first call. Later calls reload the mesh
 			// but keep these arrays, so the mesh must keep the same subsets.
@@ -51,7 +54,8 @@ namespace renritro
 					if( (	mtrl[i].TextureFilename!="_") && (mtrl[i].TextureFilename!=null) )
 					{
 						System.Diagnostics.Debug.WriteLine("Loading texture");
-						meshTextures[i] =TextureLoader.FromStream(device,  Assembly.GetExecutingAssembly().GetManifestResourceStream("renritro.Content.scene11."+mtrl[i].TextureFilename));
+						using(Stream stream=Assembly.GetExecutingAssembly().GetManifestResourceStream("renritro.Content.scene11."+mtrl[i].TextureFilename))
+						meshTextures[i] =TextureLoader.FromStream(device,  stream);
 					}
 					else
 					{
@@ -62,7 +66,8 @@ namespace renritro
 
 			// tex comes from the base class and is the same resource Scene10 loads from the
 			// scene10 folder.
-			tex = TextureLoader.FromStream( device,Assembly.GetExecutingAssembly().GetManifestResourceStream("renritro.Content.scene10.aeffchen_end.jpg"));
+			using(Stream stream=Assembly.GetExecutingAssembly().GetManifestResourceStream("renritro.Content.scene10.aeffchen_end.jpg"))
+			tex = TextureLoader.FromStream( device,stream);
 		}
 
 		public override void InitScene(int param)

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms; 
 using Microsoft.DirectX; 
 using Microsoft.DirectX.Direct3D;
+using System.IO;
 using System.Reflection;
 using System.Security.Cryptography;
 
@@ -63,8 +64,10 @@ namespace renritro
 		public override void PrepareScene(int param)
 		{
 			ExtendedMaterial[] mtrl=null;
+			if(mesh!=null) { mesh.Dispose(); particles.Dispose(); pTex.Dispose(); }
 			// Load the mesh
-			mesh = Mesh.FromStream( Assembly.GetExecutingAssembly().GetManifestResourceStream("renritro.Content.scene9.sc9.x"), MeshFlags.Managed, device, out mtrl);
+			using(Stream stream=Assembly.GetExecutingAssembly().GetManifestResourceStream("renritro.Content.scene9.sc9.x"))
+			mesh = Mesh.FromStream( stream, MeshFlags.Managed, device, out mtrl);
 
 			// Materials and textures are built only on the first call, so later mesh reloads must
 			// keep the same subsets.
@@ -79,7 +82,8 @@ namespace renritro
 					System.Diagnostics.Debug.WriteLine("texture "+i+":"+mtrl[i].TextureFilename);
 					if( (	mtrl[i].TextureFilename!="_") && (mtrl[i].TextureFilename!=null) )
 					{
-						meshTextures[i] = TextureLoader.FromStream(device, Assembly.GetExecutingAssembly().GetManifestResourceStream("renritro.Content.scene9."+mtrl[i].TextureFilename));
+						using(Stream stream=Assembly.GetExecutingAssembly().GetManifestResourceStream("renritro.Content.scene9."+mtrl[i].TextureFilename))
+						meshTextures[i] = TextureLoader.FromStream(device, stream);
 					}
 					else
 					{
@@ -94,7 +98,8 @@ namespace renritro
 		
 			rnd = new Random();
 			
-			pTex= TextureLoader.FromStream( device,Assembly.GetExecutingAssembly().GetManifestResourceStream("renritro.Content.scene9.particle.png"));
+			using(Stream stream=Assembly.GetExecutingAssembly().GetManifestResourceStream("renritro.Content.scene9.particle.png"))
+			pTex= TextureLoader.FromStream( device,stream);
 		}
 
 		public override void InitScene(int param)
@@ -311,7 +316,7 @@ namespace renritro
 			
 			for(int i=0;i<MAX_PARTICLES;i++)
 			{
-				if(ps[i].livetime + ps[i].creationtime > time  || ps[i].creationtime!=0)
+				if(ps[i].livetime + ps[i].creationtime > time  && ps[i].creationtime!=0)
 				{
 
 					// Corners pos, +x, +y, +x+y, in strip order, make two triangles of side PSIZE.
@@ -346,6 +351,7 @@ namespace renritro
 			// restore render states
 			device.RenderState.AlphaBlendEnable=false;
 			device.RenderState.ZBufferWriteEnable=true;
+			device.RenderState.CullMode=Cull.CounterClockwise;
 
 			
 			

@@ -203,6 +203,7 @@ public class Textures : Form
 	public void take_screenshot()
 	{
 		Surface backbuffer=device.GetBackBuffer(0,BackBufferType.Mono);
+		mtime=fmod.FMUSIC_GetTime(module)/1000.0f;
  
  		// The copy is the viewport size, so the capture holds only the viewport, not the whole
  		// back buffer.
@@ -214,8 +215,8 @@ public class Textures : Form
  		backbuffer.Dispose();
 		
 		int pitch;
-		GraphicsStream img=onscreen.LockRectangle(new Rectangle(device.Viewport.X
-  	,device.Viewport.Y,device.Viewport.Width,device.Viewport.Height)
+		GraphicsStream img=onscreen.LockRectangle(new Rectangle(0
+  	,0,device.Viewport.Width,device.Viewport.Height)
 	,LockFlags.ReadOnly,out pitch);
 		
 		

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.IO;
 using System.Reflection;
 
 using Microsoft.DirectX;
@@ -30,12 +31,14 @@ namespace renritro {
             device.RenderState.Lighting = false;
             device.RenderState.ZBufferEnable = false;
 
-            texture = TextureLoader.FromStream(device, Assembly.GetExecutingAssembly().
-                                                        GetManifestResourceStream("renritro.Content.init.aeffchen.jpg"));
+            using (Stream stream = Assembly.GetExecutingAssembly().
+                                                        GetManifestResourceStream("renritro.Content.init.aeffchen.jpg"))
+            texture = TextureLoader.FromStream(device, stream);
 
 
-            rand= TextureLoader.FromStream(device, Assembly.GetExecutingAssembly().
-                                                        GetManifestResourceStream("renritro.Content.init.rand.jpg"));
+            using (Stream stream = Assembly.GetExecutingAssembly().
+                                                        GetManifestResourceStream("renritro.Content.init.rand.jpg"))
+            rand= TextureLoader.FromStream(device, stream);
             // Four vertices, matching the four written by CreateQuad.
             vb = new VertexBuffer(typeof(CustomVertex.PositionTextured), 4, device, Usage.WriteOnly, CustomVertex.PositionTextured.Format, vertexBufferPool);
             vb = CreateQuad(vb);

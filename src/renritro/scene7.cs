@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.IO;
 using System.Reflection;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
@@ -49,10 +50,12 @@ namespace renritro {
 
 		public override void PrepareScene(int param)
         {
+            if (mesh != null) { mesh.Dispose(); spiegel.Dispose(); }
             spiegel = new VertexBuffer(typeof(CustomVertex.PositionTextured), 4, device, Usage.WriteOnly, CustomVertex.PositionTextured.Format, vertexBufferPool);
             ExtendedMaterial[] materials = null;
+            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("renritro.Content.scene7.sc7.x"))
             mesh = Mesh.FromStream(
-                Assembly.GetExecutingAssembly().GetManifestResourceStream("renritro.Content.scene7.sc7.x"),
+                stream,
                 MeshFlags.Managed, device, out materials);
 
             // On a repeated call the earlier material and texture arrays are kept; only the mesh
@@ -69,8 +72,9 @@ namespace renritro {
                 meshMaterials[i].Ambient = meshMaterials[i].Diffuse;
                 // A texture name of "_" or null leaves a null texture for that subset.
                 if (materials[i].TextureFilename != "_" && materials[i].TextureFilename != null)
+                  using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("renritro.Content.scene7." + materials[i].TextureFilename))
                   meshTextures[i] = TextureLoader.FromStream(device,
-                  Assembly.GetExecutingAssembly().GetManifestResourceStream("renritro.Content.scene7." + materials[i].TextureFilename));
+                  stream);
                 else
                   meshTextures[i] = null;
               }
@@ -329,6 +333,9 @@ namespace renritro {
         }
         public override void Cleanup(int param) {
             s.Dispose();
+            // InitScene makes both again when the scene starts once more.
+            rts.Dispose();
+            rd.Dispose();
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.IO;
 using System.Reflection;
 
 using Microsoft.DirectX;
@@ -21,8 +22,9 @@ namespace renritro {
 		public override void PrepareScene(int param) {
             // Created empty; CreateQuad fills it on every Render.
             logo = new VertexBuffer(typeof(CustomVertex.PositionTextured), 4, device, Usage.WriteOnly, CustomVertex.PositionTextured.Format, vertexBufferPool);
-            texture = TextureLoader.FromStream(device, Assembly.GetExecutingAssembly().
-                                                        GetManifestResourceStream("renritro.Content.scene8.bild.png"));
+            using (Stream stream = Assembly.GetExecutingAssembly().
+                                                        GetManifestResourceStream("renritro.Content.scene8.bild.png"))
+            texture = TextureLoader.FromStream(device, stream);
         }
 
 
