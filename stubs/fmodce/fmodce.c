@@ -131,8 +131,6 @@ void *FMUSIC_LoadSongEx(const char *name_or_data, int offset, int length, unsign
     return load(name_or_data, offset, length, mode, 1);
 }
 
-void *FMUSIC_LoadSong(const char *name) { return load(name, 0, 0, 0, 1); }
-
 signed char FMUSIC_FreeSong(void *music) { return unload(music, 1); }
 
 signed char FMUSIC_PlaySong(void *music)
