@@ -92,8 +92,8 @@ namespace renritro
 				}
 			}
 
-			// Four vertices per particle; the 50 must match MAX_PARTICLES.
-			particles = new VertexBuffer(typeof(CustomVertex.PositionTextured), 4*50, device,Usage.WriteOnly,CustomVertex.PositionTextured.Format , vertexBufferPool);
+			// Four vertices per particle.
+			particles = new VertexBuffer(typeof(CustomVertex.PositionTextured), 4*MAX_PARTICLES, device,Usage.WriteOnly,CustomVertex.PositionTextured.Format , vertexBufferPool);
 			ps = new pParticle[MAX_PARTICLES];
 		
 			rnd = new Random();
@@ -122,7 +122,7 @@ namespace renritro
 			frontView.Width=oldView.Width;
 			frontView.Height=oldView.Height-((oldView.Height/10)*2);
 
-			verts=new CustomVertex.PositionTextured[4*50];
+			verts=new CustomVertex.PositionTextured[4*MAX_PARTICLES];
 		}
 		public static Vector3 CreateDirection(float yaw, float pitch, float roll)
 		{
@@ -312,7 +312,7 @@ namespace renritro
 			
 			// Slots that have never spawned stay all-zero, so their quads collapse to a point and
 			// draw nothing.
-			verts=new CustomVertex.PositionTextured[4*50];
+			verts=new CustomVertex.PositionTextured[4*MAX_PARTICLES];
 			
 			for(int i=0;i<MAX_PARTICLES;i++)
 			{
