@@ -95,10 +95,10 @@ namespace renritro
 
 			device.SetTexture(0, tex);
 			// Colour = diffuse * texture alpha + texture colour * (1 - texture alpha).
-			device.TextureState[(0)].ColorOperation = TextureOperation.BlendTextureAlpha;
-			device.TextureState[(0)].ColorArgument1 = TextureArgument.Diffuse;
-			device.TextureState[(0)].ColorArgument2 = TextureArgument.TextureColor;
-			device.TextureState[(0)].AlphaOperation = TextureOperation.SelectArg1;
+			device.TextureState[0].ColorOperation = TextureOperation.BlendTextureAlpha;
+			device.TextureState[0].ColorArgument1 = TextureArgument.Diffuse;
+			device.TextureState[0].ColorArgument2 = TextureArgument.TextureColor;
+			device.TextureState[0].AlphaOperation = TextureOperation.SelectArg1;
 
 			// The buffer is refilled every frame.
 			device.SetStreamSource(0, CreateQuad(logo), 0);

@@ -73,7 +73,6 @@ namespace renritro
 		public override void InitScene(int param)
 		{
 			// save current viewport
-			oldView = new Viewport();
 			oldView = device.Viewport;
 
 			// Create the front view

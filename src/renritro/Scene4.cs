@@ -29,7 +29,6 @@ namespace renritro
         {
             // Saves the viewport in use when the scene starts; Render restores it after each
             // clear.
-            oldView = new Viewport();
             oldView = device.Viewport;
         }
 

@@ -109,7 +109,6 @@ namespace renritro
 			device.RenderState.ZBufferEnable=false;
 
 			// save current viewport
-			oldView = new Viewport();
 			oldView = device.Viewport;
 
 			// Create the front view

@@ -253,7 +253,7 @@ public class Textures : Form
 	{		
 		// Each paint advances the demo to the current music time, and Invalidate below queues the
 		// next frame, forming the render loop.
-		demo.run(fmod.FMUSIC_GetTime(module)/(float)1000.0);	
+		demo.run(fmod.FMUSIC_GetTime(module)/1000.0f);	
  
 	  	// An inactive manager means the sequence has ended, so audio is released and portrait
 	  	// orientation restored before exit.

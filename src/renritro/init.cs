@@ -68,7 +68,7 @@ namespace renritro {
             // With the camera 4 units back and a 45° field of view, the visible half-height at z 0
             // is 4·tan(22.5°) ≈ 1.66, and the half-width is 1.66·1.4 ≈ 2.32.
             device.Transform.View = Matrix.LookAtLH(new Vector3(0, -0, -4), new Vector3(0, -0,0), new Vector3(0,1,0));
-            device.Transform.Projection=Matrix.PerspectiveFovLH((float)System.Math.PI / 4,(float) 1.4,
+            device.Transform.Projection=Matrix.PerspectiveFovLH((float)System.Math.PI / 4,1.4f,
                                                     1.0f, 100f);
         }
 		public void Render()

@@ -94,7 +94,6 @@ namespace renritro {
             device.RenderState.Lighting = false;            
             device.RenderState.ZBufferEnable = false;
 
-            oldView = new Viewport();
             oldView = device.Viewport;
 
             frontView = new Viewport();
@@ -143,7 +142,7 @@ namespace renritro {
 		void SetupMatrices_RTS()
         {
             device.Transform.View = Matrix.LookAtLH(new Vector3(0, 0,6),camera ,new Vector3(0,1,0));
-            device.Transform.Projection=Matrix.PerspectiveFovLH((float)System.Math.PI / 4,(float) 1,
+            device.Transform.Projection=Matrix.PerspectiveFovLH((float)System.Math.PI / 4,1f,
                                                     1.0f, 100f);
         }
 		void RenderIntoSurface() {
@@ -208,7 +207,7 @@ namespace renritro {
 		void SetupMatrices()
         {
             device.Transform.Projection = Matrix.PerspectiveFovLH(
-                (float)System.Math.PI / 4, (float)1.3f, 1.0f, 90.0f);
+                (float)System.Math.PI / 4, 1.3f, 1.0f, 90.0f);
 
             float yaw = get_int(ints[0], time);
             float pitch = 0;

@@ -58,7 +58,7 @@ namespace renritro {
             // 2.4·tan(22.5°) ≈ 0.99. The -1..1 quad just fills the view height, and aspect 1
             // stretches the same range across the full viewport width.
             device.Transform.View = Matrix.LookAtLH(new Vector3(0, 0,-2.4f), new Vector3(0, 0,0), new Vector3(0,1,0));
-            device.Transform.Projection=Matrix.PerspectiveFovLH((float)System.Math.PI / 4,(float) 1,
+            device.Transform.Projection=Matrix.PerspectiveFovLH((float)System.Math.PI / 4,1f,
                                                     1.0f, 100f);
         }
 		public override void Render(int param)
