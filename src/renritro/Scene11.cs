@@ -130,16 +130,16 @@ namespace renritro
 			roll=0;
 			length=6;
 
-			Vector3 eye,direction,cameraTarget,up;
-			eye = new Vector3(0.0f, 0.0f, -7.0f);
+			Vector3 center,direction,position,up;
+			center = new Vector3(0.0f, 0.0f, -7.0f);
 			up = CreateUp(yaw, pitch, roll);
 			direction = CreateDirection(yaw, pitch, roll);
-			// cameraTarget is what LookAtLH gets as the eye. With all angles 0 it is (0,0,-13),
+			// The camera sits 6 units behind the centre. With all angles 0 it is at (0,0,-13),
 			// and the look-at point becomes (0,0,-12), one unit towards +Z.
-			cameraTarget = eye + length * -direction;
-			direction += cameraTarget;
+			position = center + length * -direction;
+			direction += position;
 
-			device.Transform.View = Matrix.LookAtLH(cameraTarget, direction, up);
+			device.Transform.View = Matrix.LookAtLH(position, direction, up);
 		}
 
 

@@ -150,24 +150,24 @@ namespace renritro
 			roll=0;
 			length=6;
 
-			Vector3 eye,direction,cameraTarget,up;
+			Vector3 center,direction,position,up;
 			float _ztime;
 			_ztime=0;
 			// The camera holds still until time 5, then moves forward a third of a unit per unit
-			// of time. For example, time 11 puts eye at z = -18.
+			// of time. For example, time 11 puts the centre at z = -18.
 			if(time>5)
 				_ztime=time-5;
 
-			eye = new Vector3(-0.0f, 1.0f, -20.0f+_ztime/3.0f);
+			center = new Vector3(-0.0f, 1.0f, -20.0f+_ztime/3.0f);
 
 			up = CreateUp(yaw, pitch, roll);
 			direction = CreateDirection(yaw, pitch, roll);
-			// cameraTarget is the eye passed to LookAtLH. It sits 6 units behind eye along the
-			// yaw-0.4 direction, about 2.34 back in x and 5.53 in z.
-			cameraTarget = eye + length * -direction;
-			direction += cameraTarget;
+			// The camera sits 6 units behind the centre along the yaw-0.4 direction, about 2.34
+			// back in x and 5.53 in z, and looks one unit along it.
+			position = center + length * -direction;
+			direction += position;
 
-			device.Transform.View = Matrix.LookAtLH(cameraTarget, direction, up);
+			device.Transform.View = Matrix.LookAtLH(position, direction, up);
 		}
 		
 		
