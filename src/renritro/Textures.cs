@@ -34,7 +34,7 @@ public class Textures : Form
 		module.OpenStream();
 	}
 	
-	public void print_mem()
+	public void show_loading()
 	{
 		Cursor.Current = Cursors.Default;
 		Cursor.Hide();
@@ -47,70 +47,70 @@ public class Textures : Form
 		
 		demo=new pscenemgr(15,204f);
 					   
-		print_mem();
+		show_loading();
 
 		names["scene1"]=demo.add_scene(new Scene1(device,init),0,21.3f,0);
   		
-		print_mem();
+		show_loading();
 		
 		names["scene2"]=demo.add_scene_r(new Scene2(device),21.3f,21.2f,0);
 		
-		print_mem();
+		show_loading();
 				
 		names["scene3"]=demo.add_scene_r(new Scene3(device),21.2f,21.5,0);
 		
-		print_mem();
+		show_loading();
 		
 		names["scene4"]=demo.add_scene_r(new Scene4(device),21.5,1,0);
 
-		print_mem();
+		show_loading();
 		
 		names["scene5"]=demo.add_scene_r(new Scene5(device),1,20.3f,0);
 		
 		
-		print_mem();
+		show_loading();
 		
 		names["scene6_1"]=demo.add_timeline_entry_r((int)names["scene4"],20.3f,1,1);
 		
-		print_mem();
+		show_loading();
 		
 		names["scene9"]=demo.add_scene_r(new Scene9(device),1,20.3f,0);
 		
-		print_mem();
+		show_loading();
 		
         names["scene8"]=demo.add_scene_r(new Scene8(device),20.3f,5.0,0);
 		
 		// Re-enters the scene4 slot on the timeline; the shared key is overwritten, so only the
 		// later index stays retrievable.
-		print_mem();
+		show_loading();
 			
 		names["scene6_1"]=demo.add_timeline_entry_r((int)names["scene4"],5.0,1,3);
 		
-		print_mem();
+		show_loading();
 		
 		names["scene7"]=demo.add_scene_r(new Scene7(device,init),1,36.5,0);
 		
-		print_mem();
+		show_loading();
 		
 		names["scene7_1"]=demo.add_timeline_entry_r((int)names["scene4"],36.5,1,1);
 			
-		print_mem();
+		show_loading();
 		
 		names["scene6"]=demo.add_scene_r(new Scene6(device),1,36.4,0);
 		
-		print_mem();
+		show_loading();
 			
 		names["scene10_1"]=demo.add_timeline_entry_r((int)names["scene4"],36.4,1,1);
 		
-		print_mem();
+		show_loading();
 		
 		names["scene11"]=demo.add_scene_r(new Scene11(device),1,9.7,0);
 		
-		print_mem();
+		show_loading();
 		
 		names["scene10"]=demo.add_scene_r(new Scene10(device),9.7,5.0,0);
 		
-		print_mem();
+		show_loading();
 		
 		(demo.elements[demo.timeline
 		              [(int)names["scene11"]].nr] as pscene)
@@ -182,11 +182,11 @@ public class Textures : Form
 			
 			init.PrepareScene();
 			
-			print_mem();		
+			show_loading();		
 			// Music is loaded before the script is built, and play starts only after it, so scene
 			// timing begins at the track's clock.
 			LoadMusic();
-			print_mem();
+			show_loading();
 		 	create_demo_script();
 			fmod.Music_Play(module);
 			// Module time is in milliseconds; the scene manager takes seconds.
