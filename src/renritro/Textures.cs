@@ -291,8 +291,7 @@ public class Textures : Form
 	
 	static void Main()
 	{
- 		selectform sel=new selectform();
-		Application.Run(sel);
+		Application.Run(new selectform());
 	}
 	void InitializeComponent()
 	{
